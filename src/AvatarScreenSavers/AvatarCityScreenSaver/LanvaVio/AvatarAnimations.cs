@@ -3,7 +3,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 #endregion
 
 namespace AvatarCityScreenSaver

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 #endregion
 
 namespace AvatarCityScreenSaver
