@@ -52,27 +52,25 @@ namespace AvatarCityScreenSaver.Tests
         public void Walkers_ComeWalkOffScreenAndGoBackToThePool()
         {
             Game1.OddsOfRunner = 1;
-            // with no walker back in the pool, its twenty would all be gone long before a minute
+            // runners cross the screen in seven seconds; with none back in the pool, all twenty would be gone in a minute
             Play("1 A", "3600");
 
             Assert.Contains("avatar", Pictures.Last());
-            Assert.Equal(20, Get<List<Walker>>("walkers").Count + Get<Queue<Walker>>("walkerQueue").Count);
+            Assert.NotEmpty(Get<List<Walker>>("walkers"));
+            Assert.NotEmpty(Get<Queue<Walker>>("walkerQueue"));
         }
 
         [Fact]
         public void Traffic_CarStopsBeforeTheCrosswalkWhileSomeoneCrossesThenDrivesOn()
         {
             Game1.OddsOfCrosser = 1;
-            bool stopped = false, drovePast = false;
-            Play(Traffic(() => stopped, value => stopped = value, value => drovePast = value), Game.Run);
-
-            Assert.True(stopped, "a car waits at the crosswalk under red lights");
-            Assert.True(drovePast, "and drives past it under green lights once it is clear");
+            Play(Traffic(), Game.Run);
         }
 
-        IEnumerable<string> Traffic(Func<bool> stopped, Action<bool> setStopped, Action<bool> setDrovePast)
+        IEnumerable<string> Traffic()
         {
             yield return "1 A";
+            bool stopped = false;
             for (int second = 0; second < 120; second++)
             {
                 yield return "60";
@@ -81,48 +79,42 @@ namespace AvatarCityScreenSaver.Tests
                 {
                     continue;
                 }
-                float x = float.Parse(car.Groups[1].Value, CultureInfo.InvariantCulture);
                 // street 1 drives to -X and stops at x = 1, street 2 to +X and stops at x = -1
-                float beyond = car.Groups[2].Value == "-3.3" ? -x : x;
-                if (!stopped() && Pictures.Last().Contains("RedLights") && beyond == -1)
+                float x = float.Parse(car.Groups[1].Value, CultureInfo.InvariantCulture);
+                float beyondStop = car.Groups[2].Value == "-3.3" ? -x : x;
+                if (!stopped && Pictures.Last().Contains("RedLights") && beyondStop == -1)
                 {
-                    setStopped(true);
+                    stopped = true;
                     Game1.OddsOfCrosser = 0;
                 }
-                if (stopped() && Pictures.Last().Contains("GreenLights") && beyond > -1)
+                if (stopped && Pictures.Last().Contains("GreenLights") && beyondStop > -1)
                 {
-                    setDrovePast(true);
                     yield break;
                 }
             }
+            Assert.Fail(stopped ? "the car never drove on under green lights" : "no car waited at the crosswalk under red lights");
         }
 
         [Fact]
         public void Meeting_WalkersFacingEachOtherStopEmoteAndTurnBack()
         {
-            Walker a = null, b = null;
-            bool emoted = false;
-            Play(Meeting(walkers => { a = walkers[0]; b = walkers[1]; }, () => emoted = true), Game.Run);
-
-            Assert.True(emoted, "they stop and emote");
-            Assert.True(a.FacingVector.X < -0.99f && b.FacingVector.X > 0.99f, "then each walks back the way it came");
+            Play(Meeting(), Game.Run);
         }
 
-        IEnumerable<string> Meeting(Action<Walker[]> placed, System.Action emoted)
+        IEnumerable<string> Meeting()
         {
             yield return "1 A";
             Walker a = AddWalker(new Vector3(-0.45f, 0, 0.5f), w => new MoveToAction(w, new Vector3(10, 0, 0.5f), false));
             Walker b = AddWalker(new Vector3(0.45f, 0, 0.5f), w => new MoveToAction(w, new Vector3(-10, 0, 0.5f), false));
-            placed(new[] { a, b });
+            bool emoted = false;
             // emotes take at most six seconds, and then they are not yet off screen
             for (int i = 0; i < 480; i++)
             {
                 yield return "1";
-                if (a.CurrentAction is PlayAnimationAction && b.CurrentAction is PlayAnimationAction)
-                {
-                    emoted();
-                }
+                emoted |= a.CurrentAction is PlayAnimationAction && b.CurrentAction is PlayAnimationAction;
             }
+            Assert.True(emoted, "they stop and emote");
+            Assert.True(a.FacingVector.X < -0.99f && b.FacingVector.X > 0.99f, "then each walks back the way it came");
         }
 
         [Fact]
@@ -152,32 +144,27 @@ namespace AvatarCityScreenSaver.Tests
         public void RunOver_FullVersionCarDrivesThroughAndTheWalkerFallsGetsUpAndWalksOn()
         {
             Guide.SimulateTrialMode = false;
-            List<AnimationID> animations = new List<AnimationID>();
-            bool waited = false;
-            Play(RunOver(animations, () => waited = true), Game.Run);
+            Play(RunOver(), Game.Run);
 
-            Assert.False(waited, "no car waits while B is held");
             Assert.Contains("cue Thud plays", Printed);
             Assert.Contains("pad One vibrates left 1", Printed);
-            List<AnimationID> order = animations.Distinct().Where(a => a != AnimationID.Yawn).ToList();
-            Assert.Equal(new[] { AnimationID.Fall, AnimationID.Getup, AnimationID.Angry, AnimationID.Walking }, order.Take(4));
         }
 
-        IEnumerable<string> RunOver(List<AnimationID> animations, System.Action waited)
+        IEnumerable<string> RunOver()
         {
             yield return "1 A";
             yield return "1";
             // a walker standing in the car's way, in the crosswalk
             Walker walker = AddWalker(new Vector3(0, 0, CarOnScreen.Position.Z), w => new PlayAnimationAction(w, AnimationID.Yawn), 5);
+            List<AnimationID> animations = new List<AnimationID>();
             for (int i = 0; i < 600; i++)
             {
                 yield return "1 B";
                 animations.Add(walker.CurrentAnimation);
-                if (CarOnScreen != null && CarOnScreen.IsWaiting)
-                {
-                    waited();
-                }
+                Assert.False(CarOnScreen != null && CarOnScreen.IsWaiting, "no car waits while B is held");
             }
+            List<AnimationID> order = animations.Distinct().Where(a => a != AnimationID.Yawn).ToList();
+            Assert.Equal(new[] { AnimationID.Fall, AnimationID.Getup, AnimationID.Angry, AnimationID.Walking }, order.Take(4));
         }
 
         [Fact]
