@@ -1,6 +1,6 @@
 // Stand-in for the XNA Framework's content manager: it opens <RootDirectory>/<name>.<any extension> in the title's
-// folder, where the placeholder content is: a texture is a PNG that gives its size, a model is blank, a font has
-// nothing to read, and any other type is read from XML. Not the XNA Framework; see README.
+// folder, where the placeholder content is: a texture is a PNG that gives its size, a model is blank but for the
+// bones it lists, a font has nothing to read, and any other type is read from XML. Not the XNA Framework; see README.
 using System;
 using System.IO;
 using System.Linq;
@@ -26,7 +26,7 @@ namespace Microsoft.Xna.Framework.Content
             }
             else if (typeof(T) == typeof(Model))
             {
-                asset = new Model(assetName);
+                asset = new Model(assetName, File.ReadAllLines(path).Where(line => line.Trim().Length > 0));
             }
             else if (typeof(T) == typeof(SpriteFont))
             {

@@ -150,19 +150,26 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             foreach (BasicEffect effect in Effects)
             {
-                Host.Show(null, "mesh " + _name + " at " + Host.Text(effect.World.Translation));
+                Host.Show(null, "mesh " + _name + " at " + Host.Text(effect.World.Translation) + " up " + Host.Text(effect.World.Up));
             }
         }
     }
 
-    /// <summary>A blank model: a root bone and one mesh, named by its asset.</summary>
+    /// <summary>
+    /// A blank model: a root bone with a mesh named by its asset, and under it a bone with a mesh for each name
+    /// that its placeholder file lists (a car's wheels).
+    /// </summary>
     public class Model
     {
-        internal Model(string name)
+        internal Model(string name, IEnumerable<string> boneNames)
         {
-            ModelBone root = new ModelBone("Root", 0);
-            Bones = new ModelBoneCollection(new[] { root });
-            Meshes = new List<ModelMesh> { new ModelMesh(name, root) };
+            List<ModelBone> bones = new List<ModelBone> { new ModelBone("Root", 0) };
+            foreach (string boneName in boneNames)
+            {
+                bones.Add(new ModelBone(boneName, bones.Count));
+            }
+            Bones = new ModelBoneCollection(bones);
+            Meshes = bones.Select(bone => new ModelMesh(bone.Index == 0 ? name : name + " " + bone.Name, bone)).ToList();
         }
 
         public ModelBoneCollection Bones { get; private set; }
@@ -170,8 +177,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void CopyAbsoluteBoneTransformsTo(Matrix[] transforms)
         {
-            // The only bone is the root, whose absolute transform is its own.
+            // every bone but the root is its child
             transforms[0] = Bones[0].Transform;
+            for (int i = 1; i < Bones.Count; i++)
+            {
+                transforms[i] = Bones[i].Transform * Bones[0].Transform;
+            }
         }
     }
 }

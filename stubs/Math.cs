@@ -106,6 +106,7 @@ namespace Microsoft.Xna.Framework
 
         public Vector3 Translation { get { return new Vector3(M41, M42, M43); } }
         public Vector3 Forward { get { return new Vector3(-M31, -M32, -M33); } }
+        public Vector3 Up { get { return new Vector3(M21, M22, M23); } }
 
         public static Matrix CreateRotationX(float radians)
         {

@@ -19,7 +19,7 @@ namespace AvatarCityScreenSaver.Tests
         [Fact]
         public void Actions_RunInTurn_InjectedOnesFirst_DrivingArrivesWithoutOvershoot_WaitingHoldsStill()
         {
-            Car car = new Car(new Model("Car1"), 1);
+            Car car = new Car(new Model("Car1", new string[0]), 1);
             WaitForFlagAction last = new WaitForFlagAction(car);
             car.ActionQueue.Enqueue(new DriveToAction(car, new Vector3(-10, 0, 0), 5));
             car.ActionQueue.Enqueue(last);

@@ -70,6 +70,9 @@ namespace AvatarCityScreenSaver.Tests
         IEnumerable<string> Traffic()
         {
             yield return "1 A";
+            string wheel = Regex.Match(Pictures.Last(), "FDWheel at .* up (.*)").Groups[1].Value;
+            yield return "1";
+            Assert.NotEqual(wheel, Regex.Match(Pictures.Last(), "FDWheel at .* up (.*)").Groups[1].Value);
             bool stopped = false;
             for (int second = 0; second < 120; second++)
             {
