@@ -116,15 +116,30 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
     }
 
-    public class AvatarRenderer
+    public class AvatarRenderer : IDisposable
     {
         public const int BoneCount = 71;
+
+        /// <summary>Renderers made and not yet disposed: what holds graphics resources on the console.</summary>
+        internal static int Live;
 
         AvatarBodyType _bodyType;
 
         public AvatarRenderer(AvatarDescription description)
         {
             _bodyType = description.BodyType;
+            Live++;
+        }
+
+        public bool IsDisposed { get; private set; }
+
+        public void Dispose()
+        {
+            if (!IsDisposed)
+            {
+                IsDisposed = true;
+                Live--;
+            }
         }
 
         public Matrix World { get; set; }

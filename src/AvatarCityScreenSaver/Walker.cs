@@ -34,6 +34,10 @@ namespace AvatarCityScreenSaver
 
             AvatarDescription description = AvatarDescription.CreateRandom();
             _male = description.BodyType == AvatarBodyType.Male;
+            if (_renderer != null)
+            {
+                _renderer.Dispose();
+            }
             _renderer = new AvatarRenderer(description);
             ResetActions();
         }

@@ -52,12 +52,15 @@ namespace AvatarCityScreenSaver.Tests
         public void Walkers_ComeWalkOffScreenAndGoBackToThePool()
         {
             Game1.OddsOfRunner = 1;
+            int renderers = AvatarRenderer.Live;
             // runners cross the screen in seven seconds; with none back in the pool, all twenty would be gone in a minute
             Play("1 A", "3600");
 
             Assert.Contains("avatar", Pictures.Last());
             Assert.NotEmpty(Get<List<Walker>>("walkers"));
             Assert.NotEmpty(Get<Queue<Walker>>("walkerQueue"));
+            // a recycled walker's old avatar is let go: no more renderers are held than there are walkers
+            Assert.InRange(AvatarRenderer.Live - renderers, 1, 20);
         }
 
         [Fact]
