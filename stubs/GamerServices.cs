@@ -124,6 +124,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal static int Live;
 
         AvatarBodyType _bodyType;
+        bool _disposed;
 
         public AvatarRenderer(AvatarDescription description)
         {
@@ -131,13 +132,11 @@ namespace Microsoft.Xna.Framework.GamerServices
             Live++;
         }
 
-        public bool IsDisposed { get; private set; }
-
         public void Dispose()
         {
-            if (!IsDisposed)
+            if (!_disposed)
             {
-                IsDisposed = true;
+                _disposed = true;
                 Live--;
             }
         }
