@@ -60,7 +60,6 @@ namespace AvatarCityScreenSaver
 
         WaitForFlagAction Car1Wait;
         WaitForFlagAction Car2Wait;
-        const float ChanceOfInteraction = 0.10f; // 10 percent
         int boltCount = 0;
         int clapCount = 0;
 
@@ -570,7 +569,7 @@ namespace AvatarCityScreenSaver
         {
             bool running = walker.CurrentAnimation == AnimationID.Running;
 
-            if (Math.Abs(walker.FacingVector.Z) > ChanceOfInteraction)
+            if (Math.Abs(walker.FacingVector.Z) > 0.1f)
             { // had been walking in depth direction, change to x axis
                 if (walker.FacingVector.Z > 0)
                 {
@@ -655,7 +654,7 @@ namespace AvatarCityScreenSaver
             {
                 Vector3 diff = w.Position - car.Position;
 
-                if (Math.Abs(diff.Z) < 1f && Math.Abs(diff.X) < ChanceOfInteraction)
+                if (Math.Abs(diff.Z) < 1f && Math.Abs(diff.X) < 0.1f)
                 {
                     soundBank.PlayCue("Thud");
 
