@@ -237,8 +237,6 @@ namespace AvatarCityScreenSaver
                 avatar.Position.Z = 0;
                 avatar.Rotation = Quaternion.Identity;
 
-                int i = rand.Next(0, 3);
-
                 bool running = rand.NextDouble() <= OddsOfRunner;
 
                 if (rand.NextDouble() <= OddsOfCrosser / 2f)
