@@ -1077,7 +1077,7 @@ namespace AvatarCityScreenSaver
             
             // stretch to width w/ 16:9 AR
             const float menuAR = 16.0f / 9.0f;
-            int heightO = (int)(menuAR * height);
+            int menuWidth = (int)(menuAR * height);
 
             Texture2D whichMenu = Guide.IsTrialMode ? trialMenu : fullMenu;
             if (_showUpsell)
@@ -1085,8 +1085,8 @@ namespace AvatarCityScreenSaver
                 whichMenu = Guide.IsTrialMode ? upsellMenu : upsellAA;
             }
 
-            int trueWidth = (whichMenu.Width * heightO) / 1920;
-            int trueHeight = (whichMenu.Height * heightO) / 1920;
+            int trueWidth = (whichMenu.Width * menuWidth) / 1920;
+            int trueHeight = (whichMenu.Height * menuWidth) / 1920;
 
             int offsetX = (width - trueWidth) / 2;
 
