@@ -11,9 +11,9 @@ using Xunit;
 namespace AvatarCityScreenSaver.Tests
 {
     /// <summary>
-    /// One test a job of ../shared/JOBS.md, through Game1 as the program runs it.
+    /// One test a thing the screen saver does, through Game1 as the program runs it.
     /// </summary>
-    public class JobTests : GameTest
+    public class ScreenSaverTests : GameTest
     {
         [Fact]
         public void Start_ProgramLoadsContentPlaysTheCityAndShowsTheTrialMenu()
